@@ -1,0 +1,281 @@
+using AssemblyLogs;
+using Aspose.Cells;
+using Aspose.Cells.Drawing;
+using ExcelSplitAndMergePackage.Properties;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace ExcelSplitAndMergePackage
+{
+    internal class CMergeSingleWrokSheet
+    {
+
+        #region Variables
+        private ILogger m_objLogger;
+        private CSplitExcel.ProgressUpdateHandler m_objProgressUpdateHandler;
+        private CCalculatePercentage m_objCalculatePercentage;
+        CancellationTokenSource CancellationTokenSource;
+        CSplitExcel.DestinationOutputPathAddToList m_objDestinationOutputPathAddToList;
+        CSplitExcel.OnProcessComplete m_objOnProcessComplete;
+        const int iRowCount = 25;
+        private bool m_isLicenseActivate = false;
+        #endregion
+
+
+        #region Constructor
+
+        public CMergeSingleWrokSheet(ILogger objLogger, CSplitExcel.ProgressUpdateHandler objProgressUpdateHandler, CSplitExcel.DestinationOutputPathAddToList OnProgressAddDestinationPath,
+            CSplitExcel.OnProcessComplete onProcessComplete, CCalculatePercentage objCalculatePercentage, bool isLicenseActivate, CancellationTokenSource _cancellationTokenSource)
+        {
+            m_objLogger = objLogger;
+            m_objProgressUpdateHandler = objProgressUpdateHandler;
+            m_objCalculatePercentage = objCalculatePercentage;
+            CancellationTokenSource = _cancellationTokenSource;
+            m_objDestinationOutputPathAddToList = OnProgressAddDestinationPath;
+            m_objOnProcessComplete = onProcessComplete;
+            m_isLicenseActivate = isLicenseActivate;
+            m_objLogger.WriteLog("Merge single worksheet initialized.");
+        }
+        #endregion
+
+
+        #region Methods
+
+        public void MergeSingleWorkSheet(string[] inputFile, string outputDir, ref int iSuccessCount, int iFailureCount, out bool IsProcessComplete)
+        {
+            string strStatus = "Processing";
+            m_objLogger.WriteLog("Merging files into single worksheet :: Path: \"" + outputDir + "\" :: Ststus: \"" + strStatus + "\"");
+            IsProcessComplete = false;
+            int iCurrentRow = 0;
+            int iLastRow = 0;
+            int iRowIndex = 0;
+            int iCompleteIndex = 0;
+            int inputFileslen = 0;
+            try
+            {
+                inputFileslen = inputFile.Length;
+                m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
+                int isheetcnt = 0;
+                Aspose.Cells.License license = new Aspose.Cells.License();
+                license.SetLicense(CResourceManager.AsposeLic);
+                Workbook NewWorkBook = new Workbook();
+                Worksheet MySheet = NewWorkBook.Worksheets[0];
+                int isheetCounter = 0;
+                for (int inrow = 0; inrow < inputFile.Length; inrow++)
+                {
+
+                    try
+                    {
+                        iCurrentRow = 0;
+                        strStatus = "Processing";
+                        iRowIndex = inrow;
+                        m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
+
+                        // check starts
+                        string inputFileName = @inputFile[inrow];
+                        m_objDestinationOutputPathAddToList.Invoke(iRowIndex, outputDir);
+
+                                if (CancellationTokenSource.IsCancellationRequested)
+                    {
+                        strStatus = "Stopped";
+                        m_objLogger.WriteLog(string.Format("Cancelling process. {0}", iRowIndex));
+                        m_objCalculatePercentage.CalculatePercentage("Stopped", iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
+                        if (iRowIndex == inputFileslen - 1)
+                        {
+                            m_objOnProcessComplete.Invoke(iRowIndex, true);
+                        }
+                        continue;
+                        
+                    }
+                    // Main code
+                    m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: File: \"{0}\" :: Index: \"{1}\" :: Status: \"{2}\"", inputFileName, iRowIndex, strStatus));
+
+                            Workbook wBook = new Workbook(inputFileName);
+                        iCurrentRow = 0;
+                        for (int isheetIndex = 0; isheetIndex < wBook.Worksheets.Count; isheetIndex++)
+                        {
+                            if (CancellationTokenSource.IsCancellationRequested)
+                            {
+                                m_objLogger.WriteLog("Cancelling process.");
+                                break;
+                            }
+                            int from = isheetIndex;
+                            Worksheet sheet = wBook.Worksheets[isheetIndex];
+                            int dataRow = sheet.Cells.MaxDataRow;
+
+                            if (!m_isLicenseActivate)
+                            {
+                                m_objLogger.WriteLog("License not activated.");
+                                if (!(dataRow < iRowCount))
+                                {
+                                    dataRow = (iRowCount - 1);
+                                }
+                            }
+                            AddShapesIntoTargetSheet(sheet, MySheet);
+                            for (int iRowItr = 0; iRowItr <= dataRow; iRowItr++, isheetCounter++)
+                            {
+                                if (CancellationTokenSource.IsCancellationRequested)
+                                {
+                                    m_objLogger.WriteLog("Cancelling process.");
+                                    break;
+                                }
+                                MySheet.Cells.CopyRow(sheet.Cells, iRowItr, isheetCounter);
+                                iLastRow = inputFile.Length * wBook.Worksheets.Count * sheet.Cells.MaxDataRow;
+                                iCurrentRow = iCurrentRow + 1;
+                                m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
+                            }
+                        }
+                        iSuccessCount = iSuccessCount + 1;
+                        strStatus = "Success";
+                        m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: File: \"{0}\" :: Index: \"{1}\" :: Status: \"{2}\"", inputFileName, iRowIndex, strStatus));
+                        // Progress log code progress bar increment logic
+                        m_objProgressUpdateHandler?.Invoke(iRowIndex, strStatus, iCurrentRow, iSuccessCount, iFailureCount);
+                    }
+
+                    catch (Exception objException)
+                    {
+                        string strException = string.Empty;
+                        strException = objException.Message;
+                        Exception objInner = objException;
+                        while (objException.InnerException != null)
+                        {
+                            strException = " " + objException.InnerException.Message;
+                            objException = objException.InnerException;
+                        }
+
+                        strException = strException + " Stack Trace: " + objInner.StackTrace;
+                        m_objLogger.WriteLog(strException);
+
+                        iFailureCount++;
+                        strStatus = "Failed";
+                        m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: Path: \"{0}\" :: Index: '{1}' :: Ststus: \"{2}\"", outputDir, iRowIndex, strStatus));
+                        m_objProgressUpdateHandler?.Invoke(iRowIndex, strStatus, iCurrentRow, iSuccessCount, iFailureCount);
+                    }
+                    if (inrow == inputFileslen - 1)
+                    {
+                        iCompleteIndex = inrow;
+                    }
+                    
+                }
+                var timestamp = System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss");
+                timestamp = timestamp.Replace("-", "");
+                timestamp = CProjectAttribute.GetToolName() + "_" + timestamp;
+                timestamp = timestamp.Replace(" ", "_");
+                String destFileName = Path.Combine(outputDir.Trim(), timestamp);
+                if(CProjectAttribute.GetToolType() == ENExcelAndCSV.CSV)
+                {
+                    CSaveWorkBook.SaveWorkbook(NewWorkBook, destFileName, SaveFormat.Csv.ToString());
+                }
+                else
+                {
+                    CSaveWorkBook.SaveWorkbook(NewWorkBook, destFileName, SaveFormat.Xlsx.ToString());
+                }
+
+                IsProcessComplete = true;
+                m_objLogger.WriteLog("Merging files into single worksheet :: Path: \"" + outputDir + "\" :: Ststus: \"" + strStatus + "\"");
+                if (iCompleteIndex == inputFileslen - 1)
+                {
+                    m_objOnProcessComplete.Invoke(iCompleteIndex, true);
+                }
+
+            }
+            catch (Exception objException)
+            {
+                string strException = string.Empty;
+                strException = objException.Message;
+                Exception objInner = objException;
+                while (objException.InnerException != null)
+                {
+                    strException = " " + objException.InnerException.Message;
+                    objException = objException.InnerException;
+                }
+
+                strException = strException + " Stack Trace: " + objInner.StackTrace;
+                m_objLogger.WriteLog(strException);
+
+                iFailureCount++;
+                strStatus = "Failed";
+                m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: Path: \"{0}\" :: Index: '{1}' :: Ststus: \"{2}\"", outputDir,iRowIndex, strStatus));
+                m_objProgressUpdateHandler?.Invoke(iRowIndex, strStatus, iCurrentRow, iSuccessCount, iFailureCount);
+                m_objOnProcessComplete.Invoke(inputFileslen, true);
+
+            }
+
+        }
+
+        private void AddPicturesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet, int iRow)
+        {
+            try
+            {
+                foreach (Picture pic in sourceSheet.Pictures)
+                {
+                    if (((Shape)pic).UpperLeftRow == iRow)
+                    {
+                        MemoryStream stream = new MemoryStream(pic.Data);
+                        int shapeId = targetSheet.Pictures.Add(iRow, ((Shape)pic).UpperLeftColumn, stream);
+
+                        Picture shape2 = targetSheet.Pictures[shapeId];
+                        ((Shape)shape2).Width = ((Shape)pic).Width;
+                        ((Shape)shape2).Height = ((Shape)pic).Height;
+                        ((Shape)shape2).Top = ((Shape)pic).Top;
+                        ((Shape)shape2).Left = ((Shape)pic).Left;
+                    }
+                }
+            }
+            catch (Exception objException)
+            {
+                string strException = string.Empty;
+                strException = objException.Message;
+                Exception objInner = objException;
+                while (objException.InnerException != null)
+                {
+                    strException = " " + objException.InnerException.Message;
+                    objException = objException.InnerException;
+                }
+
+                strException = strException + " Stack Trace: " + objInner.StackTrace;
+                m_objLogger.WriteLog(strException);
+
+            }
+        }
+
+        private void AddShapesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet)
+        {
+            try
+            {
+                foreach(Shape shape in sourceSheet.Shapes)
+                {
+                    int iRow = shape.UpperLeftRow;
+                    // Remove all shapes that don't fall in first 25 rows.
+                    if(!m_isLicenseActivate)
+                    {
+                        if(iRow>iRowCount)
+                        { 
+                            continue;
+                        }
+                    }
+                        Aspose.Cells.Drawing.Shape shape2 = targetSheet.Shapes.AddCopy(shape, iRow, shape.Top, shape.UpperLeftColumn, shape.Left);
+                }
+            }
+            catch (Exception objException)
+            {
+                string strException = string.Empty;
+                strException = objException.Message;
+                Exception objInner = objException;
+                while (objException.InnerException != null)
+                {
+                    strException = " " + objException.InnerException.Message;
+                    objException = objException.InnerException;
+                }
+
+                strException = strException + " Stack Trace: " + objInner.StackTrace;
+                m_objLogger.WriteLog(strException);
+
+            }
+        }
+        #endregion
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace ExcelSplitAndMergePackage
+{
+    public enum ENCompanyIcon
+    {
+        KERNEL,
+        JALRATIA,
+        OBVEZA
+    }
+}

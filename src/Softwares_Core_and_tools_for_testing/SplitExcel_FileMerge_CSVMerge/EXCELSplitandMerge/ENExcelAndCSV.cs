@@ -1,0 +1,8 @@
+namespace ExcelSplitAndMergePackage
+{
+    public enum ENExcelAndCSV
+    {
+        EXCEL,
+        CSV
+    }
+}
