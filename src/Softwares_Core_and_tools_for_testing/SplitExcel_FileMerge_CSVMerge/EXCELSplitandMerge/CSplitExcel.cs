@@ -175,7 +175,7 @@ namespace ExcelSplitAndMergePackage
                         {
                             iRowIndex = itrCount;
                             string strInputFilePath = m_objSplitAndMergeOptions.Files[itrCount].FilePath;
-                            string strOutputPath = strDestinationPath + "\\" + Path.GetFileNameWithoutExtension(strInputFilePath);
+                            string strOutputPath = Path.Combine(strDestinationPath, Path.GetFileNameWithoutExtension(strInputFilePath));
                             int iDuplicateCount = 1;
 
                             //rename folder name  if already exist
@@ -273,7 +273,7 @@ namespace ExcelSplitAndMergePackage
                         {
                             iRowIndex = itrCount;
                             string strInputFilePath = m_objSplitAndMergeOptions.Files[itrCount].FilePath;
-                            string strOutputPath = strDestinationPath + "\\" + Path.GetFileNameWithoutExtension(strInputFilePath);
+                            string strOutputPath = Path.Combine(strDestinationPath, Path.GetFileNameWithoutExtension(strInputFilePath));
                             int iDuplicateCount = 1;
 
                             //rename folder name  if already exist
@@ -350,7 +350,7 @@ namespace ExcelSplitAndMergePackage
                         {
                             iRowIndex = itrCount;
                             string strInputFilePath = m_objSplitAndMergeOptions.Files[itrCount].FilePath;
-                            string strOutputPath = strDestinationPath + "\\" + Path.GetFileNameWithoutExtension(strInputFilePath);
+                            string strOutputPath = Path.Combine(strDestinationPath, Path.GetFileNameWithoutExtension(strInputFilePath));
                             int iDuplicateCount = 1;
 
                             //rename folder name  if already exist
