@@ -13,6 +13,7 @@ namespace ExcelSplitAndMergePackage.Example
     internal class CFileLogger : ILogger
     {
         private readonly string m_strLogPath;
+        private readonly object m_objLock = new object();
 
         public CFileLogger(string strLogPath)
         {
@@ -21,7 +22,7 @@ namespace ExcelSplitAndMergePackage.Example
 
         public void WriteLog(string strMessage)
         {
-            lock (this)
+            lock (m_objLock)
             {
                 File.AppendAllText(m_strLogPath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {strMessage}{Environment.NewLine}");
             }
