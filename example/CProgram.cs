@@ -100,15 +100,22 @@ namespace ExcelSplitAndMergePackage.Example
             for (; iArg + 1 < strArgs.Length; iArg += 2)
             {
                 string strValue = strArgs[iArg + 1];
-                switch (strArgs[iArg])
+                try
                 {
-                    case "--split-after": objOptions.SplitAfter = int.Parse(strValue); break;
-                    case "--heading": objOptions.IsKeepTheFirstRowsAsHeading = true; objOptions.NumberOfRowHeading = int.Parse(strValue); break;
-                    case "--start-sheet": objOptions.IsAllSheets = false; objOptions.StartSheet = int.Parse(strValue); break;
-                    case "--end-sheet": objOptions.IsAllSheets = false; objOptions.EndSheet = int.Parse(strValue); break;
-                    case "--size": objOptions.SplitIntoSize = long.Parse(strValue); break;
-                    case "--output-type": objOptions.OutputType = strValue; break;
-                    default: return null;
+                    switch (strArgs[iArg])
+                    {
+                        case "--split-after": objOptions.SplitAfter = int.Parse(strValue); break;
+                        case "--heading": objOptions.IsKeepTheFirstRowsAsHeading = true; objOptions.NumberOfRowHeading = int.Parse(strValue); break;
+                        case "--start-sheet": objOptions.IsAllSheets = false; objOptions.StartSheet = int.Parse(strValue); break;
+                        case "--end-sheet": objOptions.IsAllSheets = false; objOptions.EndSheet = int.Parse(strValue); break;
+                        case "--size": objOptions.SplitIntoSize = long.Parse(strValue); break;
+                        case "--output-type": objOptions.OutputType = strValue; break;
+                        default: return null;
+                    }
+                }
+                catch (Exception objException) when (objException is FormatException || objException is OverflowException)
+                {
+                    return null;
                 }
             }
             return objOptions.Files.Count == 0 || iArg < strArgs.Length ? null : objOptions;

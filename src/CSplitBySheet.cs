@@ -98,6 +98,7 @@ namespace ExcelSplitAndMergePackage
                             sStatus = "Success";
                             m_objLogger.WriteLog($"Splitting file by sheet all sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
                             m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                            sStatus = "Processing";
                         }
                     }
 
@@ -105,10 +106,10 @@ namespace ExcelSplitAndMergePackage
                     string outputFileName = System.IO.Path.Combine(outputDir.Trim(), fileName + "_" + cleanSheetName);
                     CSaveWorkBook.SaveWorkbook(newWb, outputFileName, format);
                 }
-                iSuccessCount++;
-                IsProcessComplete = true;
                 if (!CancellationTokenSource.IsCancellationRequested)
                 {
+                    iSuccessCount++;
+                    IsProcessComplete = true;
                     sStatus = "Success";
                 }
                 else
@@ -125,7 +126,7 @@ namespace ExcelSplitAndMergePackage
                 Exception originalException = exception;
                 while (exception.InnerException != null)
                 {
-                    message = " " + exception.InnerException.Message;
+                    message += " " + exception.InnerException.Message;
                     exception = exception.InnerException;
                 }
                 message = message + " Stack Trace: " + originalException.StackTrace;
@@ -213,10 +214,10 @@ namespace ExcelSplitAndMergePackage
                     //Calculate percentage based on iRowcount and total row iPageNumber
                     m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
                 }
-                IsProcessComplete = true;
-                iSuccessCount++;
                 if (!CancellationTokenSource.IsCancellationRequested)
                 {
+                    IsProcessComplete = true;
+                    iSuccessCount++;
                     sStatus = "Success";
                 }
                 else
@@ -233,7 +234,7 @@ namespace ExcelSplitAndMergePackage
                 Exception originalException = exception;
                 while (exception.InnerException != null)
                 {
-                    message = " " + exception.InnerException.Message;
+                    message += " " + exception.InnerException.Message;
                     exception = exception.InnerException;
                 }
                 message = message + " Stack Trace: " + originalException.StackTrace;
@@ -269,7 +270,7 @@ namespace ExcelSplitAndMergePackage
                 Exception originalException = exception;
                 while (exception.InnerException != null)
                 {
-                    message = " " + exception.InnerException.Message;
+                    message += " " + exception.InnerException.Message;
                     exception = exception.InnerException;
                 }
                 message = message + " Stack Trace: " + originalException.StackTrace;

@@ -144,7 +144,7 @@ namespace ExcelSplitAndMergePackage
 
                             for (int i = 0; i < iStartingRowHeading; i++)
                             {
-                                AddPicturesIntoTargetSheet(sourceSheet, targetSheet, i);
+                                AddPicturesIntoTargetSheet(sourceSheet, targetSheet, i, i);
                             }
                         }
 
@@ -192,7 +192,7 @@ namespace ExcelSplitAndMergePackage
                             }
                             else
                             {
-                                AddPicturesIntoTargetSheet(sourceSheet, targetSheet, iRowi);
+                                AddPicturesIntoTargetSheet(sourceSheet, targetSheet, iRowi, targetStartRow - 1);
                             }
 
                             #endregion add pictures when only header is set to zero
@@ -345,13 +345,14 @@ namespace ExcelSplitAndMergePackage
                         // To dispaly in Textbox
                         m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
                     }
+                    outputWorkbook?.Dispose();
                     sheetIncr++;
                 }
 
-                IsProcessComplete = true;
-                iSuccessCount += 1;
                 if (!this.CancellationTokenSource.IsCancellationRequested)
                 {
+                    IsProcessComplete = true;
+                    iSuccessCount += 1;
                     STATUS = "Success";
                 }
                 else
@@ -373,7 +374,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innermostException = ex;
                 while (ex.InnerException != null)
                 {
-                    exceptionMessage = " " + ex.InnerException.Message;
+                    exceptionMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 exceptionMessage = exceptionMessage + " Stack Trace: " + innermostException.StackTrace;
@@ -516,7 +517,7 @@ namespace ExcelSplitAndMergePackage
 
                             for (int i1 = 0; i1 < iStartingRowHeading; i1++)
                             {
-                                AddPicturesIntoTargetSheet(sheet, targetSheet, i1);
+                                AddPicturesIntoTargetSheet(sheet, targetSheet, i1, i1);
                             }
                         }
 
@@ -565,13 +566,13 @@ namespace ExcelSplitAndMergePackage
                                 // Set the left, top, width, and height properties of the copied picture
                                 Aspose.Cells.Drawing.Shape shape = picture;
 
-                                for (int iPictureiRow = iRowNi; iPictureiRow <= iRowNiEnd; iPictureiRow++)
+                                for (int iPictureiRow = iRowNi; iPictureiRow < iRowNiEnd; iPictureiRow++)
                                 {
                                     if (shape.UpperLeftRow == iPictureiRow)
                                     {
                                         int upperLeftColumn = shape.UpperLeftColumn;
                                         MemoryStream stream = new MemoryStream(picture.Data);
-                                        int newPictureIndex = targetSheet.Pictures.Add(shape.UpperLeftRow, upperLeftColumn, stream);
+                                        int newPictureIndex = targetSheet.Pictures.Add(targetStartRow + shape.UpperLeftRow - iRowNi, upperLeftColumn, stream);
                                         Aspose.Cells.Drawing.Picture newPicture = targetSheet.Pictures[newPictureIndex];
 
                                         newPicture.Width = picture.Width;
@@ -603,6 +604,7 @@ namespace ExcelSplitAndMergePackage
 
                         CSaveWorkBook.SaveWorkbook(outputWorkbook, outputFile, format);
 
+                        outputWorkbook.Dispose();
                         outputWorkbook = null;
                         targetSheet = null;
 
@@ -729,12 +731,13 @@ namespace ExcelSplitAndMergePackage
                         m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
                     }
 
+                    outputWorkbook?.Dispose();
                     sheetIncr++;
                 }
-                IsProcessComplete = true;
-                iSuccessCount += 1;
                 if (!this.CancellationTokenSource.IsCancellationRequested)
                 {
+                    IsProcessComplete = true;
+                    iSuccessCount += 1;
                     STATUS = "Success";
                 }
                 else
@@ -755,7 +758,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innermostException = ex;
                 while (ex.InnerException != null)
                 {
-                    exceptionMessage = " " + ex.InnerException.Message;
+                    exceptionMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 exceptionMessage = exceptionMessage + " Stack Trace: " + innermostException.StackTrace;
@@ -775,7 +778,7 @@ namespace ExcelSplitAndMergePackage
             }
         }
 
-        private void AddPicturesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet, int iRow)
+        private void AddPicturesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet, int iRow, int iTargetRow)
         {
             try
             {
@@ -792,7 +795,7 @@ namespace ExcelSplitAndMergePackage
                         int upperLeftRow = shape.UpperLeftRow;
                         int upperLeftColumn = shape.UpperLeftColumn;
                         MemoryStream stream = new MemoryStream(picture.Data);
-                        int newPictureIndex = targetSheet.Pictures.Add(shape.UpperLeftRow, upperLeftColumn, stream);
+                        int newPictureIndex = targetSheet.Pictures.Add(iTargetRow, upperLeftColumn, stream);
                         Aspose.Cells.Drawing.Picture newPicture = targetSheet.Pictures[newPictureIndex];
 
                         newPicture.Width = picture.Width;
@@ -810,7 +813,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innermostException = ex;
                 while (ex.InnerException != null)
                 {
-                    exceptionMessage = " " + ex.InnerException.Message;
+                    exceptionMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 exceptionMessage = exceptionMessage + " Stack Trace: " + innermostException.StackTrace;
@@ -851,7 +854,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innermostException = ex;
                 while (ex.InnerException != null)
                 {
-                    exceptionMessage = " " + ex.InnerException.Message;
+                    exceptionMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 exceptionMessage = exceptionMessage + " Stack Trace: " + innermostException.StackTrace;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ExcelSplitAndMergePackage.Data;
+using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Xunit;
 
@@ -31,11 +32,16 @@ namespace ExcelSplitAndMergePackage.Tests
             Assert.Equal(Rows("B", 0, 1), ReadFirstColumn(Path.Combine(strOutput, "book_B." + strOutputType)));
         }
 
-        [Fact]
-        public void PictureOfADataRowLandsInTheSplitPartThatHoldsItsRow()
+        [Theory]
+        [InlineData(true, "Part")]
+        [InlineData(false, "part")]
+        public void PictureOfADataRowLandsInTheSplitPartThatHoldsItsRowAtTheRowOfItsData(bool isAllSheets, string strPart)
         {
             CSplitAndMergeOptions objOptions = Options("xls", MakeWorkbookWithPicture("book.xlsx", 12));
             objOptions.SplitOption = SplitOption.SplitByRow;
+            objOptions.IsAllSheets = isAllSheets;
+            objOptions.StartSheet = 1;
+            objOptions.EndSheet = 1;
             objOptions.SplitAfter = 10;
             objOptions.IsKeepTheFirstRowsAsHeading = true;
             objOptions.NumberOfRowHeading = 1;
@@ -43,7 +49,21 @@ namespace ExcelSplitAndMergePackage.Tests
             Run(objOptions);
 
             string strOutput = Path.Combine(objOptions.DestinationPath, "book");
-            Assert.Equal(new[] { 0, 1, 0 }, new[] { 1, 2, 3 }.Select(iPart => ReadWorkbook(Path.Combine(strOutput, $"book_Data_Part{iPart}.xls")).GetAllPictures().Count));
+            Assert.Equal(new[] { "", "2", "" }, new[] { 1, 2, 3 }.Select(iPart => PictureRows(Path.Combine(strOutput, $"book_Data_{strPart}{iPart}.xls"))));
+        }
+
+        [Fact]
+        public void PictureOfADataRowCountsInTheSizeOfItsSplitBySizePart()
+        {
+            CSplitAndMergeOptions objOptions = Options("xlsx", MakeWorkbookWithPicture("book.xlsx", 12));
+            objOptions.SplitOption = SplitOption.SplitBySize;
+            objOptions.SplitIntoSize = 1;
+
+            Run(objOptions);
+
+            string strOutput = Path.Combine(objOptions.DestinationPath, "book");
+            Assert.Equal(new[] { "book_Split_part1.csv", "book_Split_part2.csv", "book_Split_part3.csv" }, FileNames(strOutput));
+            Assert.Equal(Rows("Data", Enumerable.Range(13, 12).ToArray()), ReadFirstColumn(Path.Combine(strOutput, "book_Split_part3.csv")));
         }
 
         [Fact]
@@ -71,6 +91,15 @@ namespace ExcelSplitAndMergePackage.Tests
             objAnchor.Col2 = 3;
             objWorkbook.GetSheetAt(0).CreateDrawingPatriarch().CreatePicture(objAnchor, objWorkbook.AddPicture(objPng, PictureType.PNG));
             return SaveInput(objWorkbook, strFileName);
+        }
+
+        /// <summary>
+        /// This function is used to list the rows of the pictures of the first sheet of an .xls output.
+        /// </summary>
+        private static string PictureRows(string strPath)
+        {
+            HSSFPatriarch objPatriarch = (HSSFPatriarch)ReadWorkbook(strPath).GetSheetAt(0).DrawingPatriarch;
+            return objPatriarch == null ? "" : string.Join(",", objPatriarch.Children.OfType<IPicture>().Select(objPicture => objPicture.ClientAnchor.Row1));
         }
     }
 }

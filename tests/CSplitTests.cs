@@ -157,6 +157,18 @@ namespace ExcelSplitAndMergePackage.Tests
         }
 
         [Fact]
+        public void OutputFolderThatCannotBeMadeStillCompletes()
+        {
+            CSplitAndMergeOptions objOptions = Options("xlsx", MakeWorkbook("book.xlsx", ("A", 2)));
+            objOptions.SplitOption = SplitOption.SplitBySheet;
+            objOptions.DestinationPath = MakeCsv("destination.csv", "not a folder");
+
+            Run(objOptions);
+
+            Assert.Equal(1, m_iCompletionCount);
+        }
+
+        [Fact]
         public void ExistingOutputFolderGetsANumberAppended()
         {
             CSplitAndMergeOptions objOptions = Options("xlsx", MakeWorkbook("book.xlsx", ("A", 2)));

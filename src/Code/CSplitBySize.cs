@@ -51,7 +51,7 @@ namespace ExcelSplitAndMergePackage
         /// <param name="iSuccessCount"></param>
         /// <param name="iFailureCount"></param>
         /// <param name="IsProcessComplete"></param>
-        public void SplitBySize_Old(string inputFile, string outputDir, long maxBytes, string format, int iFile, ref int iSuccessCount, int iFailureCount, out bool IsProcessComplete)
+        public void SplitBySize_Old(string inputFile, string outputDir, long maxBytes, string format, int iFile, ref int iSuccessCount, ref int iFailureCount, out bool IsProcessComplete)
         {
             string str_Status = "Processing";
             m_objLogger.WriteLog($"Splitting file by size :: File: \"{inputFile}\" " +
@@ -337,10 +337,10 @@ namespace ExcelSplitAndMergePackage
                         CSaveWorkBook.SaveWorkbook(workbookPart, s_NewFileName, format);
                     }
 
-                    IsProcessComplete = true;
-                    ++iSuccessCount;
                     if (CancellationTokenSource.IsCancellationRequested == false)
                     {
+                        IsProcessComplete = true;
+                        ++iSuccessCount;
                         str_Status = "Success";
                     }
                     else
@@ -366,7 +366,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;
@@ -515,6 +515,10 @@ namespace ExcelSplitAndMergePackage
                             iRow++;
                             noOfBytesForWbSheetIteration = 0;
                         }
+                        if (maxRow > 0)
+                        { // a sheet of one row gets its pictures below
+                            noOfBytesForWbSheetIteration = AddPicturesIntoTargetSheet(sourceSheet, worksheet, noOfBytesForWbSheetIteration, copiedRowPosition, rowIndex, iRow - 1);
+                        }
 
                         if (rowIndex % 200 == 0)
                         {
@@ -537,7 +541,7 @@ namespace ExcelSplitAndMergePackage
                                     break;
                                 }
                             }
-                            noOfBytesForTotalRows += GetImageSize(pic);
+                            noOfBytesForTotalRows = GetImageSize(pic);
                             MemoryStream streamimg = new MemoryStream(pic.Data);
                             int copiedRowPosition = worksheet.Pictures.Add(picRowIndex, pic.UpperLeftColumn, streamimg);
                             Picture copiedPicture = worksheet.Pictures[copiedRowPosition];
@@ -573,8 +577,13 @@ namespace ExcelSplitAndMergePackage
                                 worksheet = workbookPart.Worksheets[0];
                                 worksheet.Name = sourceSheet.Name;
                                 iRow = 0;
+                                streamimg = new MemoryStream(pic.Data);
                                 copiedRowPosition = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
                                 copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                copiedPicture.Width = pic.Width;
+                                copiedPicture.Height = pic.Height;
+                                copiedPicture.Top = pic.Top;
+                                copiedPicture.Left = pic.Left;
                                 iRow++;
                             }
                             iRow++;
@@ -596,6 +605,7 @@ namespace ExcelSplitAndMergePackage
                                         $":: Ststus: \"{str_Status}\"");
 
                         m_objProgressUpdateHandler?.Invoke(iFile, str_Status, i_ProgressCnt, iSuccessCount, iFailureCount);
+                        str_Status = "Processing";
                     }
 
                     iSheetCntr++;
@@ -615,11 +625,10 @@ namespace ExcelSplitAndMergePackage
                     workbookPart.Dispose();
                     workbookPart = null;
 
-                    IsProcessComplete = true;
-                    iSuccessCount = iSuccessCount + 1;
- 
                     if (CancellationTokenSource.IsCancellationRequested == false)
                     {
+                        IsProcessComplete = true;
+                        iSuccessCount = iSuccessCount + 1;
                         str_Status = "Success";
                     }
                     else
@@ -645,7 +654,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;
@@ -690,7 +699,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;
@@ -717,7 +726,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;
@@ -752,7 +761,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;
@@ -763,7 +772,7 @@ namespace ExcelSplitAndMergePackage
             return _rowSize;
         }
 
-        private long AddPicturesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet, long imageSize, int picIndex, int iRow)
+        private long AddPicturesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet, long imageSize, int picIndex, int iRow, int iTargetRow)
         {
             try
             {
@@ -773,7 +782,7 @@ namespace ExcelSplitAndMergePackage
                     {
                         imageSize = imageSize + GetImageSize(pic);
                         MemoryStream streamimg = new MemoryStream(pic.Data);
-                        picIndex = targetSheet.Pictures.Add(iRow, pic.UpperLeftColumn, streamimg);
+                        picIndex = targetSheet.Pictures.Add(iTargetRow, pic.UpperLeftColumn, streamimg);
                         Picture destpic = targetSheet.Pictures[picIndex];
                         destpic.Width = pic.Width;
                         destpic.Height = pic.Height;
@@ -790,7 +799,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;
@@ -838,7 +847,7 @@ namespace ExcelSplitAndMergePackage
                 Exception log = Ex;
                 while (Ex.InnerException != null)
                 {
-                    s_Message = " " + Ex.InnerException.Message;
+                    s_Message += " " + Ex.InnerException.Message;
                     Ex = Ex.InnerException;
                 }
                 s_Message = s_Message + " Stack Trace: " + log.StackTrace;

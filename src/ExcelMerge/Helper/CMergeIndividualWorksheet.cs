@@ -49,7 +49,7 @@ namespace ExcelSplitAndMergePackage
             int iRowIndex = 0;
             int iItrname = 1;
             int iSheetCount = 1;
-            int iCompleteIndex = 0;
+            int iCompleteIndex = -1;
             int inputFileslen = 0;
             try
             {
@@ -146,8 +146,16 @@ namespace ExcelSplitAndMergePackage
                             }
                             m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
                         }
-                        iSuccessCount = iSuccessCount + 1;
-                        strStatus = "Success";
+                        book.Dispose();
+                        if (CancellationTokenSource.IsCancellationRequested)
+                        {
+                            strStatus = "Stopped";
+                        }
+                        else
+                        {
+                            iSuccessCount = iSuccessCount + 1;
+                            strStatus = "Success";
+                        }
                         m_objLogger.WriteLog(string.Format("Merging files with individual worksheet :: File: \"{0}\" :: Index: \"{1}\" :: Status: \"{2}\"", inputFileName, iRowIndex, strStatus));
                         // Progress log code progress bar increment logic
                         m_objProgressUpdateHandler?.Invoke(iRowIndex, strStatus, iCurrentRow, iSuccessCount, iFailureCount);
@@ -158,14 +166,15 @@ namespace ExcelSplitAndMergePackage
                     }
                 }
 
-                var timestamp = System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss");
+                var timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss");
                 timestamp = timestamp.Replace("-", "");
                 timestamp = CProjectAttribute.GetToolName() + "_" + timestamp;
                 timestamp = timestamp.Replace(" ", "_");
                 String destFileName = Path.Combine(outputDir.Trim(), timestamp);
                 CSaveWorkBook.SaveWorkbook(NewWorkBook, destFileName, SaveFormat.Xlsx.ToString());
+                NewWorkBook.Dispose();
 
-                IsProcessComplete = true;
+                IsProcessComplete = !CancellationTokenSource.IsCancellationRequested;
                 m_objLogger.WriteLog("Merging files with individual worksheet :: Path: \"" + outputDir + "\" :: Ststus: \"" + strStatus + "\"");
                 if (iCompleteIndex == inputFileslen - 1)
                 {
@@ -179,7 +188,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 
@@ -236,7 +245,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 
@@ -274,7 +283,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 

@@ -51,7 +51,7 @@ namespace ExcelSplitAndMergePackage
             int iCurrentRow = 0;
             int iLastRow = 0;
             int iRowIndex = 0;
-            int iCompleteIndex = 0;
+            int iCompleteIndex = -1;
             int inputFileslen = 0;
             try
             {
@@ -113,7 +113,7 @@ namespace ExcelSplitAndMergePackage
                                     dataRow = (iRowCount - 1);
                                 }
                             }
-                            AddShapesIntoTargetSheet(sheet, MySheet);
+                            AddShapesIntoTargetSheet(sheet, MySheet, isheetCounter);
                             for (int iRowItr = 0; iRowItr <= dataRow; iRowItr++, isheetCounter++)
                             {
                                 if (CancellationTokenSource.IsCancellationRequested)
@@ -127,8 +127,16 @@ namespace ExcelSplitAndMergePackage
                                 m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
                             }
                         }
-                        iSuccessCount = iSuccessCount + 1;
-                        strStatus = "Success";
+                        wBook.Dispose();
+                        if (CancellationTokenSource.IsCancellationRequested)
+                        {
+                            strStatus = "Stopped";
+                        }
+                        else
+                        {
+                            iSuccessCount = iSuccessCount + 1;
+                            strStatus = "Success";
+                        }
                         m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: File: \"{0}\" :: Index: \"{1}\" :: Status: \"{2}\"", inputFileName, iRowIndex, strStatus));
                         // Progress log code progress bar increment logic
                         m_objProgressUpdateHandler?.Invoke(iRowIndex, strStatus, iCurrentRow, iSuccessCount, iFailureCount);
@@ -141,7 +149,7 @@ namespace ExcelSplitAndMergePackage
                         Exception objInner = objException;
                         while (objException.InnerException != null)
                         {
-                            strException = " " + objException.InnerException.Message;
+                            strException += " " + objException.InnerException.Message;
                             objException = objException.InnerException;
                         }
 
@@ -159,7 +167,7 @@ namespace ExcelSplitAndMergePackage
                     }
                     
                 }
-                var timestamp = System.DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss");
+                var timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss");
                 timestamp = timestamp.Replace("-", "");
                 timestamp = CProjectAttribute.GetToolName() + "_" + timestamp;
                 timestamp = timestamp.Replace(" ", "_");
@@ -173,7 +181,7 @@ namespace ExcelSplitAndMergePackage
                     CSaveWorkBook.SaveWorkbook(NewWorkBook, destFileName, SaveFormat.Xlsx.ToString());
                 }
 
-                IsProcessComplete = true;
+                IsProcessComplete = !CancellationTokenSource.IsCancellationRequested;
                 m_objLogger.WriteLog("Merging files into single worksheet :: Path: \"" + outputDir + "\" :: Ststus: \"" + strStatus + "\"");
                 if (iCompleteIndex == inputFileslen - 1)
                 {
@@ -188,7 +196,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 
@@ -231,7 +239,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 
@@ -241,7 +249,7 @@ namespace ExcelSplitAndMergePackage
             }
         }
 
-        private void AddShapesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet)
+        private void AddShapesIntoTargetSheet(Worksheet sourceSheet, Worksheet targetSheet, int iTargetRowOffset)
         {
             try
             {
@@ -256,7 +264,7 @@ namespace ExcelSplitAndMergePackage
                             continue;
                         }
                     }
-                        Aspose.Cells.Drawing.Shape shape2 = targetSheet.Shapes.AddCopy(shape, iRow, shape.Top, shape.UpperLeftColumn, shape.Left);
+                        Aspose.Cells.Drawing.Shape shape2 = targetSheet.Shapes.AddCopy(shape, iRow + iTargetRowOffset, shape.Top, shape.UpperLeftColumn, shape.Left);
                 }
             }
             catch (Exception objException)
@@ -266,7 +274,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 

@@ -70,12 +70,13 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = e;
                 while (e.InnerException != null)
                 {
-                    strException = " " + e.InnerException.Message;
+                    strException += " " + e.InnerException.Message;
                     e = e.InnerException;
                 }
 
                 strException = strException + " Stack Trace: " + objInner.StackTrace;
                 MessageBox.Show(strException, "", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                throw;
 
             }
         }

@@ -27,7 +27,7 @@ namespace ExcelSplitAndMergePackage
                 Exception objInner = objException;
                 while (objException.InnerException != null)
                 {
-                    strException = " " + objException.InnerException.Message;
+                    strException += " " + objException.InnerException.Message;
                     objException = objException.InnerException;
                 }
 

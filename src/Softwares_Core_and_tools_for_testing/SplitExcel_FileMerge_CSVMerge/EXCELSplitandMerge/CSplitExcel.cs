@@ -145,14 +145,14 @@ namespace ExcelSplitAndMergePackage
         /// <summary>
         /// This function is used to split excel file by rows.
         /// </summary>
-        private void SplitByRow()
+        private async void SplitByRow()
         {
             int iFailureCount = 0;
             int iSuccessCount = 0;
             bool IsProcessComplete = false;
             try
             {
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     IsProcessComplete = false;
                     string strDestinationPath = string.Empty;
@@ -232,25 +232,26 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
                 m_objLogger.WriteLog(strMessage);
+                OnProcessCompleteUpdate(m_objSplitAndMergeOptions.Files.Count - 1, true);
             }
         }
 
         /// <summary>
         /// This function is used to split excel file by size.
         /// </summary>
-        private void SplitBySize()
+        private async void SplitBySize()
         {
             int iFailureCount = 0;
             int iSuccessCount = 0;
             bool IsProcessComplete = false;
             try
             {
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     IsProcessComplete = false;
                     string strDestinationPath = string.Empty;
@@ -309,25 +310,26 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
                 m_objLogger.WriteLog(strMessage);
+                OnProcessCompleteUpdate(m_objSplitAndMergeOptions.Files.Count - 1, true);
             }
         }
 
         /// <summary>
         /// This function is used to split excel file by sheet.
         /// </summary>
-        private void SplitBySheet()
+        private async void SplitBySheet()
         {
             int iFailureCount = 0;
             int iSuccessCount = 0;
             bool IsProcessComplete = false;
             try
             {
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     IsProcessComplete = false;
                     string strDestinationPath = string.Empty;
@@ -400,25 +402,26 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
                 m_objLogger.WriteLog(strMessage);
+                OnProcessCompleteUpdate(m_objSplitAndMergeOptions.Files.Count - 1, true);
             }
         }
 
         /// <summary>
         /// This function is used to merge in selected folder.
         /// </summary>
-        private void MergeIndividualWorksheet()
+        private async void MergeIndividualWorksheet()
         {
             int iFailureCount = 0;
             int iSuccessCount = 0;
             bool IsProcessComplete = false;
             try
             {
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     IsProcessComplete = false;
                     string strDestinationPath = string.Empty;
@@ -449,7 +452,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
@@ -460,14 +463,14 @@ namespace ExcelSplitAndMergePackage
         /// <summary>
         /// This function is used to merge in selected folder.
         /// </summary>
-        private void MergeSingleWorkSheet()
+        private async void MergeSingleWorkSheet()
         {
             int iFailureCount = 0;
             int iSuccessCount = 0;
             bool IsProcessComplete = false;
             try
             {
-                Task.Run(() =>
+                await Task.Run(() =>
                 {
                     IsProcessComplete = false;
                     string strDestinationPath = string.Empty;
@@ -499,7 +502,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
@@ -526,7 +529,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
@@ -553,7 +556,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
@@ -580,7 +583,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
@@ -610,7 +613,7 @@ namespace ExcelSplitAndMergePackage
                 Exception innerException = ex;
                 while (ex.InnerException != null)
                 {
-                    strMessage = " " + ex.InnerException.Message;
+                    strMessage += " " + ex.InnerException.Message;
                     ex = ex.InnerException;
                 }
                 strMessage = strMessage + " Stack Trace: " + innerException.StackTrace;
