@@ -47,8 +47,6 @@ namespace ExcelSplitAndMergePackage
 
             try
             {
-                int iShape = 0;
-                long iMemoryCountBefore = GC.GetTotalMemory(false);
                 Aspose.Cells.License licCell = new Aspose.Cells.License();
                 licCell.SetLicense(CResourceManager.AsposeLic);
                 m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
@@ -58,16 +56,6 @@ namespace ExcelSplitAndMergePackage
                 string baseName = Path.GetFileNameWithoutExtension(excelFile);
                 Workbook outputWorkbook = null;
                 Worksheet targetSheet = null;
-
-                // Get the current memory count after creating the workbook
-                long iMemoryCountAfter = GC.GetTotalMemory(false);
-
-                // Calculate the memory allocated by the workbook
-                long memoryAllocated = iMemoryCountAfter - iMemoryCountBefore;
-
-                // Note: Keep in mind that this memory calculation includes the memory allocated
-                // not only for the workbook but also for any other objects created during the process.
-                // Note: The memory allocation may not be entirely accurate due to the garbage collector's operation.
 
                 int sheetIncr = 1;
                 foreach (Worksheet sourceSheet in inputWorkbook.Worksheets)
@@ -88,7 +76,6 @@ namespace ExcelSplitAndMergePackage
                     int iStartingRowHeading = isKeepHeading ? iNumberOfRowHeading : 0;
 
                     int partIncr = 1;
-                    int iOffset = 0;
 
                     outputWorkbook = new Workbook();
                     targetSheet = outputWorkbook.Worksheets[0];
@@ -126,7 +113,6 @@ namespace ExcelSplitAndMergePackage
                             break;
                         }
 
-                        int iRowNiEnd = Math.Min(iRowNi + rowsPerSplit, totalRows);
                         if (outputWorkbook == null && targetSheet == null)
                         {
                             outputWorkbook = new Workbook();
@@ -167,7 +153,6 @@ namespace ExcelSplitAndMergePackage
                                     Aspose.Cells.Drawing.Picture picture = sourceSheet.Pictures[iPicturei];
 
                                     // Set the width, height, top, and left properties of the copied picture
-                                    // Set the left, top, width, and height properties of the copied picture
                                     Aspose.Cells.Drawing.Shape shape = picture;
                                     int upperLeftRow = shape.UpperLeftRow;
                                     if (!m_isLicenseActivate)
@@ -197,16 +182,8 @@ namespace ExcelSplitAndMergePackage
 
                             #endregion add pictures when only header is set to zero
 
-                            int totalSheets = inputWorkbook.Worksheets.Count;
-                            int totalRowOut = totalRows;
-                            int totalRowOfCurSheet = maxRowIndex;
-                            int currFileStatus = iFile;
                             // code to output percentage
-                            iShape++;
-
-
-                            int totalCount = totalSheets * totalRowOut * totalRowOfCurSheet;
-                            m_objCalculatePercentage.CalculatePercentage(STATUS, currFileStatus, iShapeCount, iSuccessCount, iFailureCount);
+                            m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
                             iShapeCount++;
                         }
                         // Generate unique file name using baseName, sheet name, and part number
@@ -232,7 +209,6 @@ namespace ExcelSplitAndMergePackage
                         Aspose.Cells.Drawing.Picture picture = sourceSheet.Pictures[iPictureiAll];
 
                         // Set the width, height, top, and left properties of the copied picture
-                        // Set the left, top, width, and height properties of the copied picture
                         Aspose.Cells.Drawing.Shape shape = picture;
                         int upperLeftRow = shape.UpperLeftRow;
                         if (!m_isLicenseActivate)
@@ -278,7 +254,6 @@ namespace ExcelSplitAndMergePackage
                                 Aspose.Cells.Drawing.Picture picture = sourceSheet.Pictures[iPictureiAll];
 
                                 // Set the width, height, top, and left properties of the copied picture
-                                // Set the left, top, width, and height properties of the copied picture
                                 Aspose.Cells.Drawing.Shape shape = picture;
                                 int upperLeftRow = shape.UpperLeftRow;
                                 if (!m_isLicenseActivate)
@@ -404,7 +379,6 @@ namespace ExcelSplitAndMergePackage
                 $":: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
             IsProcessComplete = false;
-            int iShape = 0;
             int iShapeCount = 0;
 
             try
@@ -532,7 +506,6 @@ namespace ExcelSplitAndMergePackage
                                 Aspose.Cells.Drawing.Picture picture = sheet.Pictures[iPicturei];
 
                                 // Set the width, height, top, and left properties of the copied picture
-                                // Set the left, top, width, and height properties of the copied picture
                                 Aspose.Cells.Drawing.Shape shape = picture;
                                 int upperLeftRow = shape.UpperLeftRow;
                                 if (!m_isLicenseActivate)
@@ -563,7 +536,6 @@ namespace ExcelSplitAndMergePackage
                                 Aspose.Cells.Drawing.Picture picture = sheet.Pictures[iPicturei];
 
                                 // Set the width, height, top, and left properties of the copied picture
-                                // Set the left, top, width, and height properties of the copied picture
                                 Aspose.Cells.Drawing.Shape shape = picture;
 
                                 for (int iPictureiRow = iRowNi; iPictureiRow < iRowNiEnd; iPictureiRow++)
@@ -587,15 +559,9 @@ namespace ExcelSplitAndMergePackage
 
                         #endregion add pictures when only header is set to zero
 
-                        int totalSheetsMi1 = endSheet;
-                        int totalRowOut = totalRows;
-                        int currFileStatus = iFile;
                         // code to output percentage
-                        iShape++;
                         iShapeCount = iShapeCount + (iRowNiEnd - iRowNi);
-
-                        int totalCount = totalSheetsMi1 * totalRowOut;
-                        m_objCalculatePercentage.CalculatePercentage(STATUS, currFileStatus, iShapeCount, iSuccessCount, iFailureCount);
+                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
 
                         string sheetName = string.Concat(sheet.Name.Split(Path.GetInvalidFileNameChars()));
 
@@ -618,7 +584,6 @@ namespace ExcelSplitAndMergePackage
                         Aspose.Cells.Drawing.Picture picture = sheet.Pictures[iPictureiAll];
 
                         // Set the width, height, top, and left properties of the copied picture
-                        // Set the left, top, width, and height properties of the copied picture
                         Aspose.Cells.Drawing.Shape shape = picture;
                         int upperLeftRow = shape.UpperLeftRow;
                         if (!m_isLicenseActivate)
@@ -661,7 +626,6 @@ namespace ExcelSplitAndMergePackage
                                 Aspose.Cells.Drawing.Picture picture = sheet.Pictures[iPictureiAll];
 
                                 // Set the width, height, top, and left properties of the copied picture
-                                // Set the left, top, width, and height properties of the copied picture
                                 Aspose.Cells.Drawing.Shape shape = picture;
                                 int upperLeftRow = shape.UpperLeftRow;
                                 if (!m_isLicenseActivate)
@@ -787,7 +751,6 @@ namespace ExcelSplitAndMergePackage
                     Aspose.Cells.Drawing.Picture picture = sourceSheet.Pictures[iPicturei];
 
                     // Set the width, height, top, and left properties of the copied picture
-                    // Set the left, top, width, and height properties of the copied picture
                     Aspose.Cells.Drawing.Shape shape = picture;
 
                     if (shape.UpperLeftRow == iRow)
@@ -840,8 +803,7 @@ namespace ExcelSplitAndMergePackage
                             continue;
                     }
 
-                    Aspose.Cells.Drawing.Shape copiedShape =
-                        targetSheet.Shapes.AddCopy(shape,
+                    targetSheet.Shapes.AddCopy(shape,
                         shapeRowOrg, shape.Top,
                         shape.UpperLeftColumn, shape.Left);
                 }

@@ -34,7 +34,6 @@ namespace ExcelSplitAndMergePackage
 
             IsProcessComplete = false;
             int iPageNumber = 0;
-            int iTotalNumber = 0;
             try
             {
                 int startrow = 0;
@@ -84,7 +83,6 @@ namespace ExcelSplitAndMergePackage
                         //Copy the row from source worksheet to destination worksheet
                         newSheet.Cells.CopyRow(displayWorksheet.Cells, irow, rowid);
 
-                        iTotalNumber = mWb.Worksheets.Count * displayWorksheet.Cells.MaxDataRow;
                         iPageNumber++;
                         m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
                     }
@@ -260,7 +258,7 @@ namespace ExcelSplitAndMergePackage
                             continue;
                         }
                     }
-                    Shape copiedShape = targetSheet.Shapes.AddCopy(shape, displayTop, shape.Top, shape.UpperLeftColumn, shape.Left);
+                    targetSheet.Shapes.AddCopy(shape, displayTop, shape.Top, shape.UpperLeftColumn, shape.Left);
                 }
             }
             catch (Exception exception)

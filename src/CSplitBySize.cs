@@ -63,10 +63,8 @@ namespace ExcelSplitAndMergePackage
 
             IsProcessComplete = false;
             int i_ProgressCnt = 0;
-            int i_TotalRows = 0;
             try
             {
-                int totalRows = 0;
                 var license = new Aspose.Cells.License();
                 license.SetLicense(ExcelSplitAndMergePackage.Properties.CResourceManager.AsposeLic);
 
@@ -81,7 +79,6 @@ namespace ExcelSplitAndMergePackage
 
 
                 int iRow = 0;
-                int iWorkbookSheets = sourceWorkbook.Worksheets.Count;
 
                 for (int iSheetCntr = 0; iSheetCntr < sourceWorkbook.Worksheets.Count; iSheetCntr++)
                 {
@@ -155,7 +152,6 @@ namespace ExcelSplitAndMergePackage
                                 }
 
                                 //----- Progress barr-------
-                                i_TotalRows = iWorkbookSheets * maxRow;
                                 m_objCalculatePercentage.CalculatePercentage(str_Status, iFile, i_ProgressCnt,
                                         iSuccessCount, iFailureCount);
                                 //--------------------------
@@ -200,7 +196,6 @@ namespace ExcelSplitAndMergePackage
                                         }
 
                                         //----- Progress barr-------
-                                        i_TotalRows = iWorkbookSheets * maxRow;
                                         m_objCalculatePercentage.CalculatePercentage(str_Status, iFile, i_ProgressCnt,
                                                 iSuccessCount, iFailureCount);
                                         //--------------------------
@@ -252,7 +247,6 @@ namespace ExcelSplitAndMergePackage
                                         }
 
                                         //----- Progress barr-------
-                                        i_TotalRows = iWorkbookSheets * maxRow;
                                         m_objCalculatePercentage.CalculatePercentage(str_Status, iFile, i_ProgressCnt,
                                                 iSuccessCount, iFailureCount);
                                         //--------------------------
@@ -306,7 +300,6 @@ namespace ExcelSplitAndMergePackage
                                     }
 
                                     //----- Progress barr-------
-                                    i_TotalRows = iWorkbookSheets * maxRow;
                                     m_objCalculatePercentage.CalculatePercentage(str_Status, iFile, i_ProgressCnt,
                                             iSuccessCount, iFailureCount);
                                     //--------------------------
@@ -399,10 +392,8 @@ namespace ExcelSplitAndMergePackage
 
             IsProcessComplete = false;
             int i_ProgressCnt = 0;
-            int i_TotalRows = 0;
             try
             {
-                int totalRows = 0;
                 var license = new Aspose.Cells.License();
                 license.SetLicense(ExcelSplitAndMergePackage.Properties.CResourceManager.AsposeLic);
 
@@ -501,7 +492,6 @@ namespace ExcelSplitAndMergePackage
                             }
 
                             //----- Progress barr-------
-                            i_TotalRows = iWorkbookSheets * maxRow;
                             m_objCalculatePercentage.CalculatePercentage(str_Status, iFile,
                                         i_ProgressCnt, iSuccessCount, iFailureCount);
                             //--------------------------
@@ -522,8 +512,7 @@ namespace ExcelSplitAndMergePackage
 
                         if (rowIndex % 200 == 0)
                         {
-                            long _stremSum = GetWorkBookSizeInBytes(workbookPart);
-                            noOfBytesForWbSheetIteration = _stremSum;
+                            noOfBytesForWbSheetIteration = GetWorkBookSizeInBytes(workbookPart);
                         }
                     }
 
@@ -567,7 +556,6 @@ namespace ExcelSplitAndMergePackage
                                 }
 
                                 //----- Progress barr-------
-                                i_TotalRows = iWorkbookSheets * maxRow;
                                 m_objCalculatePercentage.CalculatePercentage(str_Status, iFile,
                                         i_ProgressCnt, iSuccessCount, iFailureCount);
                                 //--------------------------
@@ -587,8 +575,7 @@ namespace ExcelSplitAndMergePackage
                                 iRow++;
                             }
                             iRow++;
-                            long _streamCurrentPicture = GetWorkBookSizeInBytes(workbookPart);
-                            noOfBytesForWbSheetIteration = _streamCurrentPicture;
+                            noOfBytesForWbSheetIteration = GetWorkBookSizeInBytes(workbookPart);
                         }
                     }
 
@@ -834,7 +821,7 @@ namespace ExcelSplitAndMergePackage
                     }
 
                     //Add a copy of the shape to the destination worksheet
-                    Shape newShape = targetSheet.Shapes.AddCopy(shp, TargetShapeIndex, shp.Top, shp.UpperLeftColumn, shp.Left);
+                    targetSheet.Shapes.AddCopy(shp, TargetShapeIndex, shp.Top, shp.UpperLeftColumn, shp.Left);
                     //--------------------------
 
                 }

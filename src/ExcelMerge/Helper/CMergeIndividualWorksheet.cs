@@ -45,17 +45,14 @@ namespace ExcelSplitAndMergePackage
             m_objLogger.WriteLog("Merging files with individual worksheet :: Path: \"" + outputDir + "\" :: Ststus: \"" + strStatus + "\"");
             IsProcessComplete = false;
             int iCurrentRow = 0;
-            int iLastRow = 0;
             int iRowIndex = 0;
             int iItrname = 1;
-            int iSheetCount = 1;
             int iCompleteIndex = -1;
             int inputFileslen = 0;
             try
             {
                 inputFileslen = inputFile.Length;
                 m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
-                int isheetcnt = 0;
                 Aspose.Cells.License license = new Aspose.Cells.License();
                 license.SetLicense(CResourceManager.AsposeLic);
                 Workbook NewWorkBook = new Workbook();
@@ -93,13 +90,11 @@ namespace ExcelSplitAndMergePackage
                                 m_objLogger.WriteLog("Cancelling process.");
                                 break;
                             }
-                            int from = isheetindex;
-                            string subject = inputFile[inrow];
                             var sourceSheet = book.Worksheets[isheetindex];
                             string workSheetName = sourceSheet.Name;
                             if (NewWorkBook.Worksheets.Any(x => x.Name == sourceSheet.Name))
                             {
-                                workSheetName = RecursivelyRenameWorksheetName(NewWorkBook, subject, workSheetName, iItrname, workSheetName);
+                                workSheetName = RecursivelyRenameWorksheetName(NewWorkBook, inputFileName, workSheetName, iItrname, workSheetName);
                             }
                             else
                             {
@@ -141,7 +136,6 @@ namespace ExcelSplitAndMergePackage
                                 NewWorkBook.Worksheets.Add(workSheetName);
                                 NewWorkBook.Worksheets[NewWorkBook.Worksheets.Count - 1].Copy(sourceSheet);
                                 //Progress log code progress bar increment logic
-                                iLastRow = inputFile.Length * book.Worksheets.Count;
                                 iCurrentRow = iCurrentRow + sourceSheet.Cells.MaxDataRow + 1;
                             }
                             m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
@@ -272,7 +266,7 @@ namespace ExcelSplitAndMergePackage
                             continue;
                         }
                     }
-                    Aspose.Cells.Drawing.Shape shape2 = targetSheet.Shapes.AddCopy(shape, iRow,  shape.Top, shape.UpperLeftColumn,shape.Left);
+                    targetSheet.Shapes.AddCopy(shape, iRow,  shape.Top, shape.UpperLeftColumn,shape.Left);
 
                 }
             }

@@ -49,7 +49,6 @@ namespace ExcelSplitAndMergePackage
             m_objLogger.WriteLog("Merging files into single worksheet :: Path: \"" + outputDir + "\" :: Ststus: \"" + strStatus + "\"");
             IsProcessComplete = false;
             int iCurrentRow = 0;
-            int iLastRow = 0;
             int iRowIndex = 0;
             int iCompleteIndex = -1;
             int inputFileslen = 0;
@@ -57,7 +56,6 @@ namespace ExcelSplitAndMergePackage
             {
                 inputFileslen = inputFile.Length;
                 m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
-                int isheetcnt = 0;
                 Aspose.Cells.License license = new Aspose.Cells.License();
                 license.SetLicense(CResourceManager.AsposeLic);
                 Workbook NewWorkBook = new Workbook();
@@ -74,7 +72,7 @@ namespace ExcelSplitAndMergePackage
                         m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
 
                         // check starts
-                        string inputFileName = @inputFile[inrow];
+                        string inputFileName = inputFile[inrow];
                         m_objDestinationOutputPathAddToList.Invoke(iRowIndex, outputDir);
 
                                 if (CancellationTokenSource.IsCancellationRequested)
@@ -101,7 +99,6 @@ namespace ExcelSplitAndMergePackage
                                 m_objLogger.WriteLog("Cancelling process.");
                                 break;
                             }
-                            int from = isheetIndex;
                             Worksheet sheet = wBook.Worksheets[isheetIndex];
                             int dataRow = sheet.Cells.MaxDataRow;
 
@@ -122,7 +119,6 @@ namespace ExcelSplitAndMergePackage
                                     break;
                                 }
                                 MySheet.Cells.CopyRow(sheet.Cells, iRowItr, isheetCounter);
-                                iLastRow = inputFile.Length * wBook.Worksheets.Count * sheet.Cells.MaxDataRow;
                                 iCurrentRow = iCurrentRow + 1;
                                 m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
                             }
@@ -219,16 +215,16 @@ namespace ExcelSplitAndMergePackage
             {
                 foreach (Picture pic in sourceSheet.Pictures)
                 {
-                    if (((Shape)pic).UpperLeftRow == iRow)
+                    if (pic.UpperLeftRow == iRow)
                     {
                         MemoryStream stream = new MemoryStream(pic.Data);
-                        int shapeId = targetSheet.Pictures.Add(iRow, ((Shape)pic).UpperLeftColumn, stream);
+                        int shapeId = targetSheet.Pictures.Add(iRow, pic.UpperLeftColumn, stream);
 
                         Picture shape2 = targetSheet.Pictures[shapeId];
-                        ((Shape)shape2).Width = ((Shape)pic).Width;
-                        ((Shape)shape2).Height = ((Shape)pic).Height;
-                        ((Shape)shape2).Top = ((Shape)pic).Top;
-                        ((Shape)shape2).Left = ((Shape)pic).Left;
+                        shape2.Width = pic.Width;
+                        shape2.Height = pic.Height;
+                        shape2.Top = pic.Top;
+                        shape2.Left = pic.Left;
                     }
                 }
             }
@@ -264,7 +260,7 @@ namespace ExcelSplitAndMergePackage
                             continue;
                         }
                     }
-                        Aspose.Cells.Drawing.Shape shape2 = targetSheet.Shapes.AddCopy(shape, iRow + iTargetRowOffset, shape.Top, shape.UpperLeftColumn, shape.Left);
+                    targetSheet.Shapes.AddCopy(shape, iRow + iTargetRowOffset, shape.Top, shape.UpperLeftColumn, shape.Left);
                 }
             }
             catch (Exception objException)

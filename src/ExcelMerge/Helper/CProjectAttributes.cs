@@ -6,22 +6,22 @@ namespace ExcelSplitAndMergePackage
     {
         public static ENCompanyIcon GetCompanyIconType()
         {
-            switch ((int)GetTool())
+            switch (GetTool())
             {
-                case (int)ENTool.KERNEL_EXCEL_SPLITTER:
-                case (int)ENTool.KERNEL_EXCEL_MERGE:
-                case (int)ENTool.KERNEL_CSV_MERGE:
-                case (int)ENTool.KERNEL_CSV_SPLITTER:
+                case ENTool.KERNEL_EXCEL_SPLITTER:
+                case ENTool.KERNEL_EXCEL_MERGE:
+                case ENTool.KERNEL_CSV_MERGE:
+                case ENTool.KERNEL_CSV_SPLITTER:
                     return ENCompanyIcon.KERNEL;
-                case (int)ENTool.EXCEL_SPLITTER_TOOL:
-                case (int)ENTool.EXCEL_MERGE_TOOL:
-                case (int)ENTool.CSV_MERGE_TOOL:
-                case (int)ENTool.CSV_SPLITTER_TOOL:
+                case ENTool.EXCEL_SPLITTER_TOOL:
+                case ENTool.EXCEL_MERGE_TOOL:
+                case ENTool.CSV_MERGE_TOOL:
+                case ENTool.CSV_SPLITTER_TOOL:
                     return ENCompanyIcon.JALRATIA;
-                case (int)ENTool.OBVEZA_EXCEL_SPLITTER:
-                case (int)ENTool.OBVEZA_EXCEL_MERGE:
-                case (int)ENTool.OBVEZA_CSV_SPLITTER:
-                case (int)ENTool.OBVEZA_CSV_MERGE:
+                case ENTool.OBVEZA_EXCEL_SPLITTER:
+                case ENTool.OBVEZA_EXCEL_MERGE:
+                case ENTool.OBVEZA_CSV_SPLITTER:
+                case ENTool.OBVEZA_CSV_MERGE:
                     return ENCompanyIcon.OBVEZA;
                 default:
                     return ENCompanyIcon.KERNEL;
@@ -31,8 +31,7 @@ namespace ExcelSplitAndMergePackage
 
         public static ENExcelAndCSV GetToolType()
         {
-            ENTool enTool = GetTool();
-            switch (enTool)
+            switch (GetTool())
             {
                 
                 case ENTool.KERNEL_EXCEL_SPLITTER:
