@@ -232,7 +232,7 @@ namespace ExcelSplitAndMergePackage
                         newPicture.Left = picture.Left;
                     }
 
-                    #region feb25
+                    #region extract the headings with pictures
                     if (isKeepHeading)
                     {
                         // only first part will add which is in already memory
@@ -607,7 +607,7 @@ namespace ExcelSplitAndMergePackage
                         newPicture.Left = picture.Left;
                     }
 
-                    #region feb25
+                    #region extract the headings with pictures
                     if (isKeepHeading)
                     {
                         // only first part will add which is in already memory

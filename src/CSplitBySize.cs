@@ -23,7 +23,7 @@ namespace ExcelSplitAndMergePackage
         private bool m_isLicenseActivate = false;
         #endregion
 
-        #region :::   AggregateExceptions Code :::
+        #region ::: Split By Size :::
 
         public CSplitBySize(ILogger objLogger,
             CSplitExcel.ProgressUpdateHandler objProgressUpdateHandler,
@@ -844,6 +844,6 @@ namespace ExcelSplitAndMergePackage
         }
 
 
-        #endregion ::: AggregateExceptions Code :::
+        #endregion ::: Split By Size :::
     }
 }

@@ -64,7 +64,6 @@ namespace ExcelSplitAndMergePackage
                     iRowIndex = inrow;
                     m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
 
-                    // check starts
                     string inputFileName = inputFile[inrow];
                     m_objDestinationOutputPathAddToList.Invoke(iRowIndex, outputDir);
 

@@ -71,26 +71,24 @@ namespace ExcelSplitAndMergePackage
                         iRowIndex = inrow;
                         m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
 
-                        // check starts
                         string inputFileName = inputFile[inrow];
                         m_objDestinationOutputPathAddToList.Invoke(iRowIndex, outputDir);
 
-                                if (CancellationTokenSource.IsCancellationRequested)
-                    {
-                        strStatus = "Stopped";
-                        m_objLogger.WriteLog(string.Format("Cancelling process. {0}", iRowIndex));
-                        m_objCalculatePercentage.CalculatePercentage("Stopped", iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
-                        if (iRowIndex == inputFileslen - 1)
+                        if (CancellationTokenSource.IsCancellationRequested)
                         {
-                            m_objOnProcessComplete.Invoke(iRowIndex, true);
-                        }
-                        continue;
-                        
-                    }
-                    // Main code
-                    m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: File: \"{0}\" :: Index: \"{1}\" :: Status: \"{2}\"", inputFileName, iRowIndex, strStatus));
+                            strStatus = "Stopped";
+                            m_objLogger.WriteLog(string.Format("Cancelling process. {0}", iRowIndex));
+                            m_objCalculatePercentage.CalculatePercentage("Stopped", iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
+                            if (iRowIndex == inputFileslen - 1)
+                            {
+                                m_objOnProcessComplete.Invoke(iRowIndex, true);
+                            }
+                            continue;
 
-                            Workbook wBook = new Workbook(inputFileName);
+                        }
+                        m_objLogger.WriteLog(string.Format("Merging files into single worksheet :: File: \"{0}\" :: Index: \"{1}\" :: Status: \"{2}\"", inputFileName, iRowIndex, strStatus));
+
+                        Workbook wBook = new Workbook(inputFileName);
                         iCurrentRow = 0;
                         for (int isheetIndex = 0; isheetIndex < wBook.Worksheets.Count; isheetIndex++)
                         {
