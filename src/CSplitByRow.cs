@@ -43,13 +43,13 @@ namespace ExcelSplitAndMergePackage
                 $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
             IsProcessComplete = false;
-            int iShapeCount = 0;
+            int iRecordCount = 0;
 
             try
             {
                 Aspose.Cells.License licCell = new Aspose.Cells.License();
                 licCell.SetLicense(CResourceManager.AsposeLic);
-                m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
+                m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iRecordCount, iSuccessCount, iFailureCount);
 
 
                 Workbook inputWorkbook = new Workbook(excelFile);
@@ -65,7 +65,7 @@ namespace ExcelSplitAndMergePackage
                         m_objLogger.WriteLog($"Cancelling process. {iFile}");
                         STATUS = "Stopped";
 
-                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
+                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iRecordCount, iSuccessCount, iFailureCount);
                         break;
                     }
 
@@ -105,7 +105,7 @@ namespace ExcelSplitAndMergePackage
                         }
                     }
 
-                    for (int iRowNi = iStartingRowHeading; iRowNi <= totalRows; iRowNi += rowsPerSplit)
+                    for (int iPartStartRow = iStartingRowHeading; iPartStartRow <= totalRows; iPartStartRow += rowsPerSplit)
                     {
                         if (this.CancellationTokenSource.IsCancellationRequested)
                         {
@@ -135,15 +135,15 @@ namespace ExcelSplitAndMergePackage
                         }
 
                         // Copy the rows of this part into the existing worksheet
-                        int maxRowIndex = Math.Min(iRowNi + rowsPerSplit, totalRows + 1);
-                        for (int iRowi = iRowNi; iRowi < maxRowIndex; iRowi++)
+                        int maxRowIndex = Math.Min(iPartStartRow + rowsPerSplit, totalRows + 1);
+                        for (int iSourceRow = iPartStartRow; iSourceRow < maxRowIndex; iSourceRow++)
                         {
                             if (this.CancellationTokenSource.IsCancellationRequested)
                             {
                                 m_objLogger.WriteLog("Cancelling process.");
                                 break;
                             }
-                            targetSheet.Cells.CopyRow(cells, iRowi, targetStartRow++);
+                            targetSheet.Cells.CopyRow(cells, iSourceRow, targetStartRow++);
 
                             #region add pictures when only header is set to zero
                             if (totalRows == 0)
@@ -177,14 +177,14 @@ namespace ExcelSplitAndMergePackage
                             }
                             else
                             {
-                                AddPicturesIntoTargetSheet(sourceSheet, targetSheet, iRowi, targetStartRow - 1);
+                                AddPicturesIntoTargetSheet(sourceSheet, targetSheet, iSourceRow, targetStartRow - 1);
                             }
 
                             #endregion add pictures when only header is set to zero
 
                             // code to output percentage
-                            m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
-                            iShapeCount++;
+                            m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iRecordCount, iSuccessCount, iFailureCount);
+                            iRecordCount++;
                         }
                         // Generate unique file name using baseName, sheet name, and part number
                         string outputFile = Path.Combine(outputDir.Trim(), $"{baseName}_{sourceSheet.Name}_Part{partIncr++}");
@@ -246,7 +246,7 @@ namespace ExcelSplitAndMergePackage
                             // Copy rows to the existing worksheet
                             targetSheet.Cells.CopyRows(sourceSheet.Cells, 0, 0, iStartingRowHeading);
 
-                            iShapeCount++;
+                            iRecordCount++;
 
                             //for pictures
                             for (int iPictureiAll = 0; iPictureiAll < sourceSheet.Pictures.Count; iPictureiAll++)
@@ -318,7 +318,7 @@ namespace ExcelSplitAndMergePackage
                             $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
                         // To dispaly in Textbox
-                        m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                        m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
                     }
                     outputWorkbook?.Dispose();
                     sheetIncr++;
@@ -339,7 +339,7 @@ namespace ExcelSplitAndMergePackage
                 m_objLogger.WriteLog($"Splitting file by row all sheets :: File: \"{excelFile}\"" +
                     $" :: Path: \"{outputDir}\" :: Row/Split: \"{rowsPerSplit}\" :: Format: \"{format}\" " +
                     $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
             }
             catch (Exception ex)
             {
@@ -364,7 +364,7 @@ namespace ExcelSplitAndMergePackage
                 m_objLogger.WriteLog($"Splitting file by row all sheets :: File: \"{excelFile}\"" +
                     $" :: Path: \"{outputDir}\" :: Row/Split: \"{rowsPerSplit}\" :: Format: \"{format}\" " +
                     $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
             }
         }
 
@@ -379,13 +379,13 @@ namespace ExcelSplitAndMergePackage
                 $":: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
             IsProcessComplete = false;
-            int iShapeCount = 0;
+            int iRecordCount = 0;
 
             try
             {
                 Aspose.Cells.License licCell = new Aspose.Cells.License();
                 licCell.SetLicense(CResourceManager.AsposeLic);
-                m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
+                m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iRecordCount, iSuccessCount, iFailureCount);
 
                 Workbook inputWorkbook = new Workbook(excelFile);
                 int totalSheets = inputWorkbook.Worksheets.Count;
@@ -409,7 +409,7 @@ namespace ExcelSplitAndMergePackage
                         $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: SSI: \"{startSheet}\" " +
                         $":: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
-                    m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                    m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
                     return;
                 }
 
@@ -425,7 +425,7 @@ namespace ExcelSplitAndMergePackage
                         m_objLogger.WriteLog($"Cancelling process. {iFile}");
                         STATUS = "Stopped";
 
-                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
+                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iRecordCount, iSuccessCount, iFailureCount);
                         break;
                     }
 
@@ -466,7 +466,7 @@ namespace ExcelSplitAndMergePackage
 
                     AddShapesIntoTargetSheet(sheet, targetSheet);
 
-                    for (int iRowNi = iStartingRowHeading; iRowNi <= totalRows; iRowNi += rowsPerSplit)
+                    for (int iPartStartRow = iStartingRowHeading; iPartStartRow <= totalRows; iPartStartRow += rowsPerSplit)
                     {
                         if (this.CancellationTokenSource.IsCancellationRequested)
                         {
@@ -474,7 +474,7 @@ namespace ExcelSplitAndMergePackage
                             break;
                         }
 
-                        int iRowNiEnd = Math.Min(iRowNi + rowsPerSplit, totalRows + 1);
+                        int iPartEndRow = Math.Min(iPartStartRow + rowsPerSplit, totalRows + 1);
                         if (outputWorkbook == null && targetSheet == null)
                         {
                             outputWorkbook = new Workbook();
@@ -496,7 +496,7 @@ namespace ExcelSplitAndMergePackage
                         }
 
                         // Copy the rows of this part into the existing worksheet
-                        targetSheet.Cells.CopyRows(sheet.Cells, iRowNi, targetStartRow, iRowNiEnd - iRowNi);
+                        targetSheet.Cells.CopyRows(sheet.Cells, iPartStartRow, targetStartRow, iPartEndRow - iPartStartRow);
 
                         #region add pictures when only header is set to zero
                         if (totalRows == 0)
@@ -538,13 +538,13 @@ namespace ExcelSplitAndMergePackage
                                 // Set the width, height, top, and left properties of the copied picture
                                 Aspose.Cells.Drawing.Shape shape = picture;
 
-                                for (int iPictureiRow = iRowNi; iPictureiRow < iRowNiEnd; iPictureiRow++)
+                                for (int iPictureiRow = iPartStartRow; iPictureiRow < iPartEndRow; iPictureiRow++)
                                 {
                                     if (shape.UpperLeftRow == iPictureiRow)
                                     {
                                         int upperLeftColumn = shape.UpperLeftColumn;
                                         MemoryStream stream = new MemoryStream(picture.Data);
-                                        int newPictureIndex = targetSheet.Pictures.Add(targetStartRow + shape.UpperLeftRow - iRowNi, upperLeftColumn, stream);
+                                        int newPictureIndex = targetSheet.Pictures.Add(targetStartRow + shape.UpperLeftRow - iPartStartRow, upperLeftColumn, stream);
                                         Aspose.Cells.Drawing.Picture newPicture = targetSheet.Pictures[newPictureIndex];
 
                                         newPicture.Width = picture.Width;
@@ -560,8 +560,8 @@ namespace ExcelSplitAndMergePackage
                         #endregion add pictures when only header is set to zero
 
                         // code to output percentage
-                        iShapeCount = iShapeCount + (iRowNiEnd - iRowNi);
-                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iShapeCount, iSuccessCount, iFailureCount);
+                        iRecordCount = iRecordCount + (iPartEndRow - iPartStartRow);
+                        m_objCalculatePercentage.CalculatePercentage(STATUS, iFile, iRecordCount, iSuccessCount, iFailureCount);
 
                         string sheetName = string.Concat(sheet.Name.Split(Path.GetInvalidFileNameChars()));
 
@@ -692,7 +692,7 @@ namespace ExcelSplitAndMergePackage
                         $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
                         // To dispaly in Textbox
-                        m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                        m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
                     }
 
                     outputWorkbook?.Dispose();
@@ -712,7 +712,7 @@ namespace ExcelSplitAndMergePackage
                     $" :: Path: \"{outputDir}\" :: Row/Split: \"{rowsPerSplit}\" :: Format: \"{format}\" " +
                     $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: SSI: \"{startSheet}\" :: SEI: \"{endSheet}\"" +
                     $" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
             }
             catch (Exception ex)
             {
@@ -738,7 +738,7 @@ namespace ExcelSplitAndMergePackage
                     $":: Keep Headers: \"{IsKeepTheFirstRowsAsHeading}\" :: SSI: \"{startSheet}\" :: SEI: " +
                     $"\"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{STATUS}\"");
 
-                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iShapeCount, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, STATUS, iRecordCount, iSuccessCount, iFailureCount);
             }
         }
 

@@ -33,12 +33,12 @@ namespace ExcelSplitAndMergePackage
             m_objLogger.WriteLog($"Splitting file by sheet all sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
 
             IsProcessComplete = false;
-            int iPageNumber = 0;
+            int iRecordCount = 0;
             try
             {
                 int startrow = 0;
                 License license = new License();
-                m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
+                m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iRecordCount, iSuccessCount, iFailureCount);
                 license.SetLicense(CResourceManager.AsposeLic);
                 Workbook mWb = new Workbook(inputFile);
 
@@ -51,7 +51,7 @@ namespace ExcelSplitAndMergePackage
                     {
                         m_objLogger.WriteLog($"Cancelling process. {iFile}");
                         sStatus = "Stopped";
-                        m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
+                        m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iRecordCount, iSuccessCount, iFailureCount);
                         break;
                     }
                     //Source worksheet
@@ -83,8 +83,8 @@ namespace ExcelSplitAndMergePackage
                         //Copy the row from source worksheet to destination worksheet
                         newSheet.Cells.CopyRow(displayWorksheet.Cells, irow, rowid);
 
-                        iPageNumber++;
-                        m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
+                        iRecordCount++;
+                        m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iRecordCount, iSuccessCount, iFailureCount);
                     }
 
                     AddShapesIntoTargetSheet(displayWorksheet, newSheet);
@@ -95,7 +95,7 @@ namespace ExcelSplitAndMergePackage
                         {
                             sStatus = "Success";
                             m_objLogger.WriteLog($"Splitting file by sheet all sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
-                            m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                            m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iRecordCount, iSuccessCount, iFailureCount);
                             sStatus = "Processing";
                         }
                     }
@@ -115,7 +115,7 @@ namespace ExcelSplitAndMergePackage
                     sStatus = "Stopped";
                 }
                 m_objLogger.WriteLog($"Splitting file by sheet all sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iRecordCount, iSuccessCount, iFailureCount);
             }
             catch (Exception exception)
             {
@@ -132,7 +132,7 @@ namespace ExcelSplitAndMergePackage
                 iFailureCount++;
                 sStatus = "Failed";
                 m_objLogger.WriteLog($"Splitting file by sheet all sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iRecordCount, iSuccessCount, iFailureCount);
             }
         }
 
@@ -141,7 +141,7 @@ namespace ExcelSplitAndMergePackage
             string sStatus = "Processing";
             m_objLogger.WriteLog($"Splitting file by sheet selected sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: SSI: \"{startSheet}\" :: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
             IsProcessComplete = false;
-            int iPageNumber = 0;
+            int iRecordCount = 0;
             try
             {
                 License license = new License();
@@ -158,7 +158,7 @@ namespace ExcelSplitAndMergePackage
                     iFailureCount++;
                     sStatus = "Failed";
                     m_objLogger.WriteLog($"Splitting file by sheet selected sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: SSI: \"{startSheet}\" :: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
-                    m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                    m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iRecordCount, iSuccessCount, iFailureCount);
                     return;
                 }
 
@@ -173,7 +173,7 @@ namespace ExcelSplitAndMergePackage
                     {
                         m_objLogger.WriteLog($"Cancelling process. {iFile}");
                         sStatus = "Stopped";
-                        m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
+                        m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iRecordCount, iSuccessCount, iFailureCount);
                         break;
                     }
                     Worksheet displayWorksheet = workbook.Worksheets[i - 1];
@@ -194,7 +194,7 @@ namespace ExcelSplitAndMergePackage
                         newSheet.Cells.CreateRange(0, 0, rangeToCopy.RowCount, rangeToCopy.ColumnCount).Copy(rangeToCopy);
 
                         AddShapesIntoTargetSheet(displayWorksheet, newSheet);
-                        iPageNumber += rangeToCopy.RowCount;
+                        iRecordCount += rangeToCopy.RowCount;
                     }
                     else
                     {
@@ -202,15 +202,15 @@ namespace ExcelSplitAndMergePackage
                         savedWorkbook.Worksheets.Add(displayWorksheet.Name);
                         savedWorkbook.Worksheets[0].Copy(displayWorksheet);
                         savedWorkbook.Worksheets[0].Name = displayWorksheet.Name;
-                        iPageNumber += displayWorksheet.Cells.MaxRow + 1;
+                        iRecordCount += displayWorksheet.Cells.MaxRow + 1;
                     }
 
                     string cleanSheetName = CCleanFileName.CleanFileName(displayWorksheet.Name);
                     string outputFileName = System.IO.Path.Combine(outputDir.Trim(), fileName + "_" + cleanSheetName);
                     CSaveWorkBook.SaveWorkbook(savedWorkbook, outputFileName, format);
 
-                    //Calculate percentage based on iRowcount and total row iPageNumber
-                    m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iPageNumber, iSuccessCount, iFailureCount);
+                    //Calculate percentage based on iRowcount and total row iRecordCount
+                    m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iRecordCount, iSuccessCount, iFailureCount);
                 }
                 if (!CancellationTokenSource.IsCancellationRequested)
                 {
@@ -223,7 +223,7 @@ namespace ExcelSplitAndMergePackage
                     sStatus = "Stopped";
                 }
                 m_objLogger.WriteLog($"Splitting file by sheet selected sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: SSI: \"{startSheet}\" :: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iRecordCount, iSuccessCount, iFailureCount);
             }
             catch (Exception exception)
             {
@@ -240,7 +240,7 @@ namespace ExcelSplitAndMergePackage
                 iFailureCount++;
                 sStatus = "Failed";
                 m_objLogger.WriteLog($"Splitting file by sheet selected sheet :: File: \"{inputFile}\" :: Path: \"{outputDir}\" :: Format: \"{format}\" :: SSI: \"{startSheet}\" :: SEI: \"{endSheet}\" :: Index: \"{iFile}\" :: Ststus: \"{sStatus}\"");
-                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iPageNumber, iSuccessCount, iFailureCount);
+                m_objProgressUpdateHandler?.Invoke(iFile, sStatus, iRecordCount, iSuccessCount, iFailureCount);
             }
         }
 

@@ -119,7 +119,7 @@ namespace ExcelSplitAndMergePackage
                     int maxRow = sourceSheet.Cells.MaxDataRow;
                     for (int rowIndex = 0; rowIndex <= maxRow; rowIndex++)
                     {
-                        int copiedRowPosition = 0;
+                        int copiedPictureIndex = 0;
 
                         if (CancellationTokenSource.IsCancellationRequested)
                         {
@@ -170,8 +170,8 @@ namespace ExcelSplitAndMergePackage
                             if (pic.UpperLeftRow == rowIndex)
                             {
                                 MemoryStream streamimg = new MemoryStream(pic.Data);
-                                copiedRowPosition = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
-                                Picture copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                copiedPictureIndex = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
+                                Picture copiedPicture = worksheet.Pictures[copiedPictureIndex];
                                 copiedPicture.Width = pic.Width;
                                 copiedPicture.Height = pic.Height;
                                 copiedPicture.Top = pic.Top;
@@ -182,7 +182,7 @@ namespace ExcelSplitAndMergePackage
                                     if (ms.Length > maxBytes)
                                     {
                                         iRow--;
-                                        worksheet.Pictures.RemoveAt(copiedRowPosition);
+                                        worksheet.Pictures.RemoveAt(copiedPictureIndex);
                                         string s_NewFileName = Path.Combine(outputDir.Trim(),
                                                 string.Format("{0}_Split_part{1}", Path.GetFileNameWithoutExtension(inputFile), i_PartCnt++));
 
@@ -205,8 +205,8 @@ namespace ExcelSplitAndMergePackage
                                         worksheet.Name = sourceSheet.Name;
                                         iRow = 0;
                                         streamimg = new MemoryStream(pic.Data);
-                                        copiedRowPosition = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
-                                        copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                        copiedPictureIndex = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
+                                        copiedPicture = worksheet.Pictures[copiedPictureIndex];
                                         copiedPicture.Width = pic.Width;
                                         copiedPicture.Height = pic.Height;
                                         copiedPicture.Top = pic.Top;
@@ -220,8 +220,8 @@ namespace ExcelSplitAndMergePackage
                             {
                                 MemoryStream streamimg = new MemoryStream(pic.Data);
 
-                                copiedRowPosition = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
-                                Picture copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                copiedPictureIndex = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
+                                Picture copiedPicture = worksheet.Pictures[copiedPictureIndex];
                                 copiedPicture.Width = pic.Width;
                                 copiedPicture.Height = pic.Height;
                                 copiedPicture.Top = pic.Top;
@@ -233,7 +233,7 @@ namespace ExcelSplitAndMergePackage
                                     if (ms.Length > maxBytes)
                                     {
                                         iRow--;
-                                        worksheet.Pictures.RemoveAt(copiedRowPosition);
+                                        worksheet.Pictures.RemoveAt(copiedPictureIndex);
                                         string s_NewFileName = Path.Combine(outputDir.Trim(),
                                                 string.Format("{0}_Split_part{1}", Path.GetFileNameWithoutExtension(inputFile), i_PartCnt++));
 
@@ -256,8 +256,8 @@ namespace ExcelSplitAndMergePackage
                                         worksheet.Name = sourceSheet.Name;
                                         iRow = 0;
                                         streamimg = new MemoryStream(pic.Data);
-                                        copiedRowPosition = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
-                                        copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                        copiedPictureIndex = worksheet.Pictures.Add(rowIndex, pic.UpperLeftColumn, streamimg);
+                                        copiedPicture = worksheet.Pictures[copiedPictureIndex];
                                         copiedPicture.Width = pic.Width;
                                         copiedPicture.Height = pic.Height;
                                         copiedPicture.Top = pic.Top;
@@ -275,8 +275,8 @@ namespace ExcelSplitAndMergePackage
                         foreach (Picture pic in sourceSheet.Pictures)
                         {
                             MemoryStream streamimg = new MemoryStream(pic.Data);
-                            int copiedRowPosition = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
-                            Picture copiedPicture = worksheet.Pictures[copiedRowPosition];
+                            int copiedPictureIndex = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
+                            Picture copiedPicture = worksheet.Pictures[copiedPictureIndex];
                             copiedPicture.Width = pic.Width;
                             copiedPicture.Height = pic.Height;
                             copiedPicture.Top = pic.Top;
@@ -286,7 +286,7 @@ namespace ExcelSplitAndMergePackage
                                 workbookPart.Save(ms, SaveFormat.Xlsx); // Save to MemoryStream
                                 if (ms.Length > maxBytes)
                                 {
-                                    worksheet.Pictures.RemoveAt(copiedRowPosition);
+                                    worksheet.Pictures.RemoveAt(copiedPictureIndex);
                                     s_NewFileName = Path.Combine(outputDir.Trim(),
                                         string.Format("{0}_Split_part{1}", Path.GetFileNameWithoutExtension(inputFile), i_PartCnt++));
 
@@ -308,8 +308,8 @@ namespace ExcelSplitAndMergePackage
                                     worksheet = workbookPart.Worksheets[0];
                                     worksheet.Name = sourceSheet.Name;
                                     iRow = 0;
-                                    copiedRowPosition = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
-                                    copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                    copiedPictureIndex = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
+                                    copiedPicture = worksheet.Pictures[copiedPictureIndex];
                                     iRow++;
                                 }
                             }
@@ -461,7 +461,7 @@ namespace ExcelSplitAndMergePackage
 
                     for (int rowIndex = 0; rowIndex <= maxRow; rowIndex++)
                     {
-                        int copiedRowPosition = 0;
+                        int copiedPictureIndex = 0;
 
                         if (CancellationTokenSource.IsCancellationRequested)
                         {
@@ -507,7 +507,7 @@ namespace ExcelSplitAndMergePackage
                         }
                         if (maxRow > 0)
                         { // a sheet of one row gets its pictures below
-                            noOfBytesForWbSheetIteration = AddPicturesIntoTargetSheet(sourceSheet, worksheet, noOfBytesForWbSheetIteration, copiedRowPosition, rowIndex, iRow - 1);
+                            noOfBytesForWbSheetIteration = AddPicturesIntoTargetSheet(sourceSheet, worksheet, noOfBytesForWbSheetIteration, copiedPictureIndex, rowIndex, iRow - 1);
                         }
 
                         if (rowIndex % 200 == 0)
@@ -518,7 +518,7 @@ namespace ExcelSplitAndMergePackage
 
                     if ((maxRow == -1 && sourceSheet.Pictures.Count > 0) || (maxRow == 0 && sourceSheet.Pictures.Count > 0))
                     {
-                        long noOfBytesForTotalRows = 0;
+                        long noOfBytesForPicture = 0;
                         string s_NewFileName = "";
                         foreach (Picture pic in sourceSheet.Pictures)
                         {
@@ -530,19 +530,19 @@ namespace ExcelSplitAndMergePackage
                                     break;
                                 }
                             }
-                            noOfBytesForTotalRows = GetImageSize(pic);
+                            noOfBytesForPicture = GetImageSize(pic);
                             MemoryStream streamimg = new MemoryStream(pic.Data);
-                            int copiedRowPosition = worksheet.Pictures.Add(picRowIndex, pic.UpperLeftColumn, streamimg);
-                            Picture copiedPicture = worksheet.Pictures[copiedRowPosition];
+                            int copiedPictureIndex = worksheet.Pictures.Add(picRowIndex, pic.UpperLeftColumn, streamimg);
+                            Picture copiedPicture = worksheet.Pictures[copiedPictureIndex];
                             copiedPicture.Width = pic.Width;
                             copiedPicture.Height = pic.Height;
                             copiedPicture.Top = pic.Top;
                             copiedPicture.Left = pic.Left;
-                            noOfBytesForWbSheetIteration += noOfBytesForTotalRows;
+                            noOfBytesForWbSheetIteration += noOfBytesForPicture;
 
                             if (noOfBytesForWbSheetIteration >= maxBytes)
                             {
-                                worksheet.Pictures.RemoveAt(copiedRowPosition);
+                                worksheet.Pictures.RemoveAt(copiedPictureIndex);
                                 s_NewFileName = Path.Combine(outputDir.Trim(),
                                     string.Format("{0}_Split_part{1}", Path.GetFileNameWithoutExtension(inputFile), i_PartCnt++));
 
@@ -566,8 +566,8 @@ namespace ExcelSplitAndMergePackage
                                 worksheet.Name = sourceSheet.Name;
                                 iRow = 0;
                                 streamimg = new MemoryStream(pic.Data);
-                                copiedRowPosition = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
-                                copiedPicture = worksheet.Pictures[copiedRowPosition];
+                                copiedPictureIndex = worksheet.Pictures.Add(pic.UpperLeftRow, pic.UpperLeftColumn, streamimg);
+                                copiedPicture = worksheet.Pictures[copiedPictureIndex];
                                 copiedPicture.Width = pic.Width;
                                 copiedPicture.Height = pic.Height;
                                 copiedPicture.Top = pic.Top;

@@ -60,7 +60,7 @@ namespace ExcelSplitAndMergePackage
                 license.SetLicense(CResourceManager.AsposeLic);
                 Workbook NewWorkBook = new Workbook();
                 Worksheet MySheet = NewWorkBook.Worksheets[0];
-                int isheetCounter = 0;
+                int iTargetRow = 0;
                 for (int inrow = 0; inrow < inputFile.Length; inrow++)
                 {
 
@@ -108,15 +108,15 @@ namespace ExcelSplitAndMergePackage
                                     dataRow = (iRowCount - 1);
                                 }
                             }
-                            AddShapesIntoTargetSheet(sheet, MySheet, isheetCounter);
-                            for (int iRowItr = 0; iRowItr <= dataRow; iRowItr++, isheetCounter++)
+                            AddShapesIntoTargetSheet(sheet, MySheet, iTargetRow);
+                            for (int iRowItr = 0; iRowItr <= dataRow; iRowItr++, iTargetRow++)
                             {
                                 if (CancellationTokenSource.IsCancellationRequested)
                                 {
                                     m_objLogger.WriteLog("Cancelling process.");
                                     break;
                                 }
-                                MySheet.Cells.CopyRow(sheet.Cells, iRowItr, isheetCounter);
+                                MySheet.Cells.CopyRow(sheet.Cells, iRowItr, iTargetRow);
                                 iCurrentRow = iCurrentRow + 1;
                                 m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
                             }
@@ -216,13 +216,13 @@ namespace ExcelSplitAndMergePackage
                     if (pic.UpperLeftRow == iRow)
                     {
                         MemoryStream stream = new MemoryStream(pic.Data);
-                        int shapeId = targetSheet.Pictures.Add(iRow, pic.UpperLeftColumn, stream);
+                        int newPictureIndex = targetSheet.Pictures.Add(iRow, pic.UpperLeftColumn, stream);
 
-                        Picture shape2 = targetSheet.Pictures[shapeId];
-                        shape2.Width = pic.Width;
-                        shape2.Height = pic.Height;
-                        shape2.Top = pic.Top;
-                        shape2.Left = pic.Left;
+                        Picture newPicture = targetSheet.Pictures[newPictureIndex];
+                        newPicture.Width = pic.Width;
+                        newPicture.Height = pic.Height;
+                        newPicture.Top = pic.Top;
+                        newPicture.Left = pic.Left;
                     }
                 }
             }
