@@ -40,12 +40,12 @@ namespace ExcelSplitAndMergePackage
                 License license = new License();
                 m_objCalculatePercentage.CalculatePercentage(sStatus, iFile, iRecordCount, iSuccessCount, iFailureCount);
                 license.SetLicense(CResourceManager.AsposeLic);
-                Workbook mWb = new Workbook(inputFile);
+                Workbook workbook = new Workbook(inputFile);
 
                 //Get file name
                 string fileName = System.IO.Path.GetFileNameWithoutExtension(inputFile);
 
-                for (int iSheet = 0; iSheet < mWb.Worksheets.Count; iSheet++)
+                for (int iSheet = 0; iSheet < workbook.Worksheets.Count; iSheet++)
                 {
                     if (CancellationTokenSource.IsCancellationRequested)
                     {
@@ -55,7 +55,7 @@ namespace ExcelSplitAndMergePackage
                         break;
                     }
                     //Source worksheet
-                    Worksheet displayWorksheet = mWb.Worksheets[iSheet];
+                    Worksheet displayWorksheet = workbook.Worksheets[iSheet];
                     Workbook newWb = new Workbook();
                     Worksheet newSheet = newWb.Worksheets[0];
                     newSheet.Name = displayWorksheet.Name;

@@ -59,7 +59,7 @@ namespace ExcelSplitAndMergePackage
                 Aspose.Cells.License license = new Aspose.Cells.License();
                 license.SetLicense(CResourceManager.AsposeLic);
                 Workbook NewWorkBook = new Workbook();
-                Worksheet MySheet = NewWorkBook.Worksheets[0];
+                Worksheet targetSheet = NewWorkBook.Worksheets[0];
                 int iTargetRow = 0;
                 for (int inrow = 0; inrow < inputFile.Length; inrow++)
                 {
@@ -108,7 +108,7 @@ namespace ExcelSplitAndMergePackage
                                     dataRow = (iRowCount - 1);
                                 }
                             }
-                            AddShapesIntoTargetSheet(sheet, MySheet, iTargetRow);
+                            AddShapesIntoTargetSheet(sheet, targetSheet, iTargetRow);
                             for (int iRowItr = 0; iRowItr <= dataRow; iRowItr++, iTargetRow++)
                             {
                                 if (CancellationTokenSource.IsCancellationRequested)
@@ -116,7 +116,7 @@ namespace ExcelSplitAndMergePackage
                                     m_objLogger.WriteLog("Cancelling process.");
                                     break;
                                 }
-                                MySheet.Cells.CopyRow(sheet.Cells, iRowItr, iTargetRow);
+                                targetSheet.Cells.CopyRow(sheet.Cells, iRowItr, iTargetRow);
                                 iCurrentRow = iCurrentRow + 1;
                                 m_objCalculatePercentage.CalculatePercentage(strStatus, iRowIndex, iCurrentRow, iSuccessCount, iFailureCount);
                             }
